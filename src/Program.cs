@@ -1,0 +1,113 @@
+using System;
+using Microsoft.AspNet.Builder;
+using Microsoft.AspNet.Hosting;
+using Microsoft.AspNet.Http.Features;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+
+namespace HvWeb
+{
+    /// <summary>
+    /// Authentication settings are read once in the constructor. They are applied both as an MVC
+    /// filter and on the WebListener.
+    /// </summary>
+    public class Startup
+    {
+        private bool authorization = false;
+        private string user = null;
+
+        public Startup(IHostingEnvironment env)
+        {
+            Logs.Ga.TrackEvent("use", "startup");
+            var builder = new ConfigurationBuilder()
+                .AddJsonFile("appsettings.json")
+                .AddEnvironmentVariables();
+            Configuration = builder.Build();
+            var auth = Configuration.GetSection("HvWeb:Authentication");
+            // Only the exact, case-sensitive value "NTLM" turns authorization on. Any other value
+            // or a missing key leaves every page open.
+            authorization = auth.Value == "NTLM";
+            // Optional. When blank, any authenticated user passes; otherwise only this user name
+            // does.
+            user = Configuration.GetSection("HvWeb:User").Value;
+        }
+
+        public IConfigurationRoot Configuration { get; set; }
+
+        // This method gets called by the runtime. Use this method to add services to the container.
+        public void ConfigureServices(IServiceCollection services)
+        {
+            // Add framework services.
+            if (authorization)
+            {
+                Microsoft.AspNet.Authorization.AuthorizationPolicy defaultPolicy;
+                if (string.IsNullOrWhiteSpace(user))
+                {
+                    defaultPolicy = new Microsoft.AspNet.Authorization.AuthorizationPolicyBuilder()
+                      .RequireAuthenticatedUser()
+                      .Build();
+                } else {
+                    defaultPolicy = new Microsoft.AspNet.Authorization.AuthorizationPolicyBuilder()
+                      .RequireAuthenticatedUser()
+                      .RequireUserName(user)
+                      .Build();
+                }
+
+                // A global filter, so the policy applies to every MVC action, the error pages
+                // included.
+                services.AddMvc(setup => setup.Filters.Add(new Microsoft.AspNet.Mvc.Filters.AuthorizeFilter(defaultPolicy)));
+            }
+            else
+            {
+                services.AddMvc();
+            }
+            services.AddKendo();
+        }
+
+        // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
+        public void Configure(IApplicationBuilder app, IHostingEnvironment env, ILoggerFactory loggerFactory)
+        {
+            loggerFactory.AddConsole(Configuration.GetSection("Logging"));
+            loggerFactory.AddDebug();
+
+            if (env.IsDevelopment())
+            {
+                app.UseDeveloperExceptionPage();
+            }
+            else
+            {
+                app.UseExceptionHandler("/Error");
+            }
+
+            if (authorization)
+            {
+                // The feature exists only when hosted on WebListener. Under another server this is
+                // null and NTLM is not configured here.
+                var listener = app.ServerFeatures.Get<Microsoft.Net.Http.Server.WebListener>();
+                if (listener != null)
+                {
+                    listener.AuthenticationManager.AuthenticationSchemes = Microsoft.Net.Http.Server.AuthenticationSchemes.NTLM;
+                }
+            }
+
+            app.UseStaticFiles();
+            // Status codes are re-executed at /error/{code}, which reaches the Error/403 and
+            // Error/500 routes.
+            app.UseStatusCodePagesWithReExecute("/error/{0}");
+            app.UseMvc(routes =>
+            {
+                routes.MapRoute(
+                    name: "default",
+                    template: "{controller=Hv}/{action=Index}/{id?}");
+            });
+
+
+        }
+
+        public static void Main(string[] args)
+        {
+            WebApplication.Run<Startup>(args);
+        }
+    }
+}
