@@ -6,7 +6,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using WmiWrappers.ROOT.VIRTUALIZATION.V2;
-using Microsoft.AspNet.Http;
+using Microsoft.AspNetCore.Http;
 
 /// <summary>
 /// Provides Hyper-V access via WMI
@@ -178,9 +178,8 @@ namespace HvWeb
             // get summary about the following parameters
             uint[] requestedInformation = new uint[] { 2 /*Notes*/, 3 /*Create time*/, 4 /*Modified time*/, 6 /*Guest OS*/, 104 /*Heartbeat*/, 106 /*Integration services version*/, 123 /*ThumbnailImage*/ };
             var vmSettings = GetVmSettings(vm);
-            // Summary is requested here for the ComputerSystem path, whereas GetVms and UpdateVms
-            // pass settings paths.
-            ManagementPath[] paths = { vm.Path };
+            // Summary is requested for the settings path, as in GetVms and UpdateVms.
+            ManagementPath[] paths = { vmSettings.Path };
 
             // The inline out var declaration needs C# 7 or later.
             GetVirtualisationSystemManagementService().GetSummaryInformation(requestedInformation, paths, out var vmSummaryInformationList);
@@ -608,8 +607,85 @@ namespace HvWeb
     }
 
     /// <summary>
-    /// Codes passed to RequestStateChange. Codes without a case in ToString return "Unknown
-    /// RequiredState code".
+    /// Return codes of Hyper-V's WMI methods, as SetState reports them.
+    /// </summary>
+    public static class ReturnCode
+    {
+        public const uint Completed = 0;
+        public const uint Started = 4096;
+        public const uint Failed = 32768;
+        public const uint AccessDenied = 32769;
+        public const uint NotSupported = 32770;
+        public const uint StatusUnknown = 32771;
+        public const uint Timeout = 32772;
+        public const uint InvalidParameter = 32773;
+        public const uint SystemInUse = 32774;
+        public const uint InvalidState = 32775;
+        public const uint IncorrectDataType = 32776;
+        public const uint SystemNotAvailable = 32777;
+        public const uint OutOfMemory = 32778;
+
+        public static string ToString(uint value)
+        {
+            string res = "Unknown ReturnCode";
+            switch (value)
+            {
+                case Completed:
+                    res = "Completed with No Error";
+                    break;
+                case Started:
+                    res = "Method Parameters Checked - Job Started";
+                    break;
+                case Failed:
+                    res = "Failed";
+                    break;
+                case AccessDenied:
+                    res = "Access Denied";
+                    break;
+                case NotSupported:
+                    res = "Not Supported";
+                    break;
+                case StatusUnknown:
+                    res = "Status is unknown";
+                    break;
+                case Timeout:
+                    res = "Timeout";
+                    break;
+                case InvalidParameter:
+                    res = "Invalid parameter";
+                    break;
+                case SystemInUse:
+                    res = "System is in use";
+                    break;
+                case InvalidState:
+                    res = "Invalid state for this operation";
+                    break;
+                case IncorrectDataType:
+                    res = "Incorrect data type";
+                    break;
+                case SystemNotAvailable:
+                    res = "System is not available";
+                    break;
+                case OutOfMemory:
+                    res = "Out of memory";
+                    break;
+            }
+            return res;
+        }
+    }
+
+    /// <summary>
+    /// A Hyper-V request that failed; the message says which and why.
+    /// </summary>
+    public class WmiException : Exception
+    {
+        public WmiException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Codes passed to RequestStateChange. Any other code returns "Unknown RequiredState code".
     /// </summary>
     public class RequiredState
     {
@@ -641,6 +717,15 @@ namespace HvWeb
                     break;
                 case Reset:
                     res = "Reset";
+                    break;
+                case Saved:
+                    res = "Saved";
+                    break;
+                case Paused:
+                    res = "Paused";
+                    break;
+                case Suspended:
+                    res = "Suspended";
                     break;
             }
             return res;

@@ -1,7 +1,9 @@
 using System;
-using Microsoft.AspNet.Builder;
-using Microsoft.AspNet.Hosting;
-using Microsoft.AspNet.Http.Features;
+using System.Management;
+using Microsoft.AspNetCore;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -31,6 +33,7 @@ namespace HvWeb
             // Optional. When blank, any authenticated user passes; otherwise only this user name
             // does.
             user = Configuration.GetSection("HvWeb:User").Value;
+            HvMgr.scope = new MScope { Path = new ManagementPath(@"\\.\root\virtualization\v2") };
         }
 
         public IConfigurationRoot Configuration { get; set; }
@@ -41,14 +44,14 @@ namespace HvWeb
             // Add framework services.
             if (authorization)
             {
-                Microsoft.AspNet.Authorization.AuthorizationPolicy defaultPolicy;
+                Microsoft.AspNetCore.Authorization.AuthorizationPolicy defaultPolicy;
                 if (string.IsNullOrWhiteSpace(user))
                 {
-                    defaultPolicy = new Microsoft.AspNet.Authorization.AuthorizationPolicyBuilder()
+                    defaultPolicy = new Microsoft.AspNetCore.Authorization.AuthorizationPolicyBuilder()
                       .RequireAuthenticatedUser()
                       .Build();
                 } else {
-                    defaultPolicy = new Microsoft.AspNet.Authorization.AuthorizationPolicyBuilder()
+                    defaultPolicy = new Microsoft.AspNetCore.Authorization.AuthorizationPolicyBuilder()
                       .RequireAuthenticatedUser()
                       .RequireUserName(user)
                       .Build();
@@ -56,11 +59,15 @@ namespace HvWeb
 
                 // A global filter, so the policy applies to every MVC action, the error pages
                 // included.
-                services.AddMvc(setup => setup.Filters.Add(new Microsoft.AspNet.Mvc.Filters.AuthorizeFilter(defaultPolicy)));
+                services.AddMvc(setup =>
+                {
+                    setup.EnableEndpointRouting = false;
+                    setup.Filters.Add(new Microsoft.AspNetCore.Mvc.Authorization.AuthorizeFilter(defaultPolicy));
+                }).AddNewtonsoftJson();
             }
             else
             {
-                services.AddMvc();
+                services.AddMvc(setup => setup.EnableEndpointRouting = false).AddNewtonsoftJson();
             }
             services.AddKendo();
         }
@@ -68,9 +75,6 @@ namespace HvWeb
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
         public void Configure(IApplicationBuilder app, IHostingEnvironment env, ILoggerFactory loggerFactory)
         {
-            loggerFactory.AddConsole(Configuration.GetSection("Logging"));
-            loggerFactory.AddDebug();
-
             if (env.IsDevelopment())
             {
                 app.UseDeveloperExceptionPage();
@@ -107,7 +111,7 @@ namespace HvWeb
 
         public static void Main(string[] args)
         {
-            WebApplication.Run<Startup>(args);
+            WebHost.CreateDefaultBuilder(args).UseStartup<Startup>().Build().Run();
         }
     }
 }

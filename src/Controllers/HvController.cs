@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.AspNet.Mvc;
+using Microsoft.AspNetCore.Mvc;
 using WmiWrappers.ROOT.VIRTUALIZATION.V2;
 
 namespace HvWeb.Controllers
