@@ -167,8 +167,8 @@ namespace HvWeb
         }
 
         /// <summary>
-        /// Returns null when no VM has this display name or the summary result is empty. Only the
-        /// first summary object is used.
+        /// Returns null when no VM has this display name, it has no realized or planned settings
+        /// object, or the summary result is empty. Only the first summary object is used.
         /// </summary>
         public Models.VmDetailsModel GetVmDetails(string vmName)
         {
@@ -178,6 +178,8 @@ namespace HvWeb
             // get summary about the following parameters
             uint[] requestedInformation = new uint[] { 2 /*Notes*/, 3 /*Create time*/, 4 /*Modified time*/, 6 /*Guest OS*/, 104 /*Heartbeat*/, 106 /*Integration services version*/, 123 /*ThumbnailImage*/ };
             var vmSettings = GetVmSettings(vm);
+            if (vmSettings == null)
+                return null;
             // Summary is requested for the settings path, as in GetVms and UpdateVms.
             ManagementPath[] paths = { vmSettings.Path };
 
@@ -207,13 +209,14 @@ namespace HvWeb
 
         /// <summary>
         /// Refreshes rows for the given display names. Names with no matching VM are dropped, so
-        /// the result can be shorter than the input. A repeated name yields a single row.
+        /// the result can be shorter than the input. A repeated name, in any letter case, yields a
+        /// single row.
         /// </summary>
         internal Models.VmModel[] UpdateVms(string[] vmNames)
         {
             uint[] requestedInformation = new uint[] { 1 /*ElementName*/, 101 /*ProcessorLoad*/, 103 /*Memory Usage*/ };
             List<ManagementPath> vmsToInspect = new List<ManagementPath>();
-            var vms = new Dictionary<string, Models.VmModel>();
+            var vms = new Dictionary<string, Models.VmModel>(StringComparer.OrdinalIgnoreCase);
 
 
             foreach (string name in vmNames)
@@ -265,8 +268,8 @@ namespace HvWeb
             {
                 // wrap the object
                 SummaryInformation vmInfo = new SummaryInformation(vmInfoRaw);
-                // The key is the ElementName from WMI, which equals the requested name because
-                // GetComputerSystem matched on ElementName. The indexer throws if it is absent.
+                // The key is the ElementName from WMI, which equals the requested name but for letter
+                // case, as GetComputerSystem matched on ElementName without case.
                 Models.VmModel vmm = vms[vmInfo.ElementName];
                 // Display-string comparison, as in GetVms. It depends on "Off" being the text for
                 // code 3.
@@ -394,8 +397,10 @@ namespace HvWeb
                     for (int i = 0; i < 600; i++)
                     {
                         // Re-queries by display name on every pass so the state read is current
-                        // rather than the one captured at the start.
-                        if (GetComputerSystem(vm.ElementName).EnabledState == EnabledState.Disabled)
+                        // rather than the one captured at the start. A VM renamed or removed meanwhile
+                        // is no longer found, which ends the wait.
+                        ComputerSystem current = GetComputerSystem(vm.ElementName);
+                        if (current == null || current.EnabledState == EnabledState.Disabled)
                             break;
                         System.Threading.Thread.Sleep(1000);
                     }

@@ -27,8 +27,7 @@ namespace HvWeb.Controllers
         public IActionResult _500()
         {
             ViewData["ErrorHead"] = "500";
-            // Identity.Name may be null, in which case the text has no user name.
-            ViewData["ErrorMessage"] = "User " + HttpContext.User.Identity.Name + " is unauthorized or has limited rights on this server";
+            ViewData["ErrorMessage"] = "An internal error occurred on this server";
             return View("Error");
         }
 

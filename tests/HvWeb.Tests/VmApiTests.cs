@@ -52,12 +52,12 @@ namespace HvWeb.Tests
             var server = Host.Start();
             server.Post("Start", @"{""VmName"":""db""}");
 
-            var vms = JArray.Parse(server.Post("UpdateVms", @"{""VmNames"":[""db"",""web"",""nope""]}").Content.ReadAsStringAsync().Result);
+            var vms = JArray.Parse(server.Post("UpdateVms", @"{""VmNames"":[""db"",""WEB"",""nope""]}").Content.ReadAsStringAsync().Result);
 
-            Assert.Equal(new[] { "db", "web" }, vms.Select(vm => (string)vm["name"]));
+            Assert.Equal(new[] { "db", "WEB" }, vms.Select(vm => (string)vm["name"]));
             Assert.True((bool)Row(vms, "db")["needUpdate"]);
             Assert.Equal("5%", (string)Row(vms, "db")["cpuUsage"]);
-            Assert.False((bool)Row(vms, "web")["needUpdate"]);
+            Assert.False((bool)Row(vms, "WEB")["needUpdate"]);
         }
 
         [Fact]
