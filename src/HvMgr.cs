@@ -26,7 +26,7 @@ namespace HvWeb
         /// Static, so it is shared by every HvMgr instance. Nothing in this class assigns it. The
         /// WMI queries and the wrapped summary objects all use it.
         /// </summary>
-        public static MScope scope;
+        public static ManagementScope scope;
         /// <summary>
         /// Builds one row per VM in WMI enumeration order. A machine without a realized or planned
         /// settings object gets only name, state and uptime.
@@ -474,13 +474,6 @@ namespace HvWeb
             if (string.Equals(generation, "Microsoft:Hyper-V:SubType:2", StringComparison.OrdinalIgnoreCase)) return "2";
             return "";
 }
-    }
-
-    /// <summary>
-    /// Adds no members to ManagementScope.
-    /// </summary>
-    public class MScope : ManagementScope 
-    {
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ namespace HvWeb
             // Optional. When blank, any authenticated user passes; otherwise only this user name
             // does.
             user = Configuration.GetSection("HvWeb:User").Value;
-            HvMgr.scope = new MScope { Path = new ManagementPath(@"\\.\root\virtualization\v2") };
+            HvMgr.scope = new ManagementScope { Path = new ManagementPath(@"\\.\root\virtualization\v2") };
         }
 
         public IConfigurationRoot Configuration { get; set; }
