@@ -65,9 +65,9 @@ namespace HvWeb
 
                     // retrieve all required summary information in a single hit
                     this.GetSummaryInfo(vmProcessorInfo, vmsToInspect);
-                    // This compares display strings, so it depends on EnabledState.ToString(3)
+                    // This compares display strings, so it depends on EnabledState.ToString(Disabled)
                     // returning "Off". Off machines keep CpuUsage and MemoryAssigned null.
-                    if (vmm.State != EnabledState.ToString(3) /*Disabled*/)
+                    if (vmm.State != EnabledState.ToString(EnabledState.Disabled))
                     {
                         if (vm.ProcessID != 0)
                         {
@@ -272,8 +272,8 @@ namespace HvWeb
                 // case, as GetComputerSystem matched on ElementName without case.
                 Models.VmModel vmm = vms[vmInfo.ElementName];
                 // Display-string comparison, as in GetVms. It depends on "Off" being the text for
-                // code 3.
-                if (vmm.State != EnabledState.ToString(3) /*Disabled*/)
+                // Disabled.
+                if (vmm.State != EnabledState.ToString(EnabledState.Disabled))
                 {
                     // Unlike GetVms, CPU is filled here even when ProcessID is zero.
                     vmm.CpuUsage = String.Format("{0}%", vmInfo.ProcessorLoad);
@@ -327,12 +327,12 @@ namespace HvWeb
             // Returns 4096 (0x1000) if the change was successful and a job was created to perform the operation(https://msdn.microsoft.com/en-us/library/hh850236(v=vs.85).aspx).
             switch (result)
             {
-                case 4096:
+                case ReturnCode.Started:
                     break;
-                case 32775: // Operation in Progress (https://msdn.microsoft.com/en-us/library/hh850319(v=vs.85).aspx)
+                case ReturnCode.InvalidState: // Operation in Progress (https://msdn.microsoft.com/en-us/library/hh850319(v=vs.85).aspx)
                     break;
                 default:
-                    if (result != 0)
+                    if (result != ReturnCode.Completed)
                     {
                         throw new WmiException(String.Format("Failed to change state of VM {0} (GUID {1}) to {2} due to {3}", new object[] { vm.ElementName, vm.Name, RequiredState.ToString(requiredState), ReturnCode.ToString(result) }));
                     }
