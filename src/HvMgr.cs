@@ -34,7 +34,7 @@ namespace HvWeb
         public List<Models.VmModel> GetVms()
         {
             // query for instances of virtual machines
-            string query = string.Format("Caption=\"Virtual Machine\"");
+            string query = "Caption=\"Virtual Machine\"";
             // The Caption filter keeps only entries captioned as virtual machines.
             ComputerSystem.ComputerSystemCollection vms = ComputerSystem.GetInstances(scope, query);
             List<Models.VmModel> vml = new List<Models.VmModel>();
@@ -47,7 +47,7 @@ namespace HvWeb
                 VirtualSystemSettingData vmSettings = GetVmSettings(vm);
                 // Computed for every VM but shown only when ProcessID is nonzero; otherwise Uptime
                 // stays null.
-                TimeSpan ontime = TimeSpan.FromMilliseconds((double)vm.OnTimeInMilliseconds);
+                TimeSpan ontime = TimeSpan.FromMilliseconds(vm.OnTimeInMilliseconds);
                 Models.VmModel vmm = new Models.VmModel()
                 {
                     Name = vm.ElementName,
@@ -98,9 +98,9 @@ namespace HvWeb
             RelatedObjectQuery vmSettingsQuery = new RelatedObjectQuery(vm.Path.Path, VirtualSystemSettingData.CreatedClassName);
 
             // the searcher is just a WMI wrapper, uses System.Management
-            ManagementObjectSearcher vmMetricsQuerySearcher = new ManagementObjectSearcher(vm.Scope, vmSettingsQuery);
+            ManagementObjectSearcher vmSettingsSearcher = new ManagementObjectSearcher(vm.Scope, vmSettingsQuery);
             // iterate through the results, normally there should be just one VM matching the Name
-            foreach (VirtualSystemSettingData vmSettings in new VirtualSystemSettingData.VirtualSystemSettingDataCollection(vmMetricsQuerySearcher.Get()))
+            foreach (VirtualSystemSettingData vmSettings in new VirtualSystemSettingData.VirtualSystemSettingDataCollection(vmSettingsSearcher.Get()))
             {
                 // Exact, case-sensitive string comparison.
                 if (vmSettings.VirtualSystemType == "Microsoft:Hyper-V:System:Realized" || vmSettings.VirtualSystemType == "Microsoft:Hyper-V:System:Planned")
@@ -161,9 +161,9 @@ namespace HvWeb
             // is none, a WmiException is thrown.
             foreach (var svc in VirtualSystemManagementService.GetInstances(scope, ""))
             {
-                return (VirtualSystemManagementService)svc;
+                return svc;
             }
-            throw new WmiException(string.Format("No Hyper-V subsystem on server"));
+            throw new WmiException("No Hyper-V subsystem on server");
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace HvWeb
 
                     if (vm.ProcessID != 0)
                     {
-                        TimeSpan ontime = TimeSpan.FromMilliseconds((double)vm.OnTimeInMilliseconds);
+                        TimeSpan ontime = TimeSpan.FromMilliseconds(vm.OnTimeInMilliseconds);
                         vmm.Uptime = ontime.ToString(@"d\.hh\:mm\:ss");
                     }
                     // The indexer overwrites, so a repeated name keeps only the last row built for
@@ -334,7 +334,7 @@ namespace HvWeb
                 default:
                     if (result != ReturnCode.Completed)
                     {
-                        throw new WmiException(String.Format("Failed to change state of VM {0} (GUID {1}) to {2} due to {3}", new object[] { vm.ElementName, vm.Name, RequiredState.ToString(requiredState), ReturnCode.ToString(result) }));
+                        throw new WmiException(String.Format("Failed to change state of VM {0} (GUID {1}) to {2} due to {3}", vm.ElementName, vm.Name, RequiredState.ToString(requiredState), ReturnCode.ToString(result)));
                     }
                     break;
             }
